@@ -1,0 +1,9 @@
+// Stand-in for HarmonyX, the Harmony that the loader ships: its UnpatchSelf, which Lib.Harmony lacks, handed on to
+// Lib.Harmony.
+namespace HarmonyLib {
+    public static class HarmonyXExtensions {
+        public static void UnpatchSelf(this Harmony harmony) {
+            harmony.UnpatchAll(harmony.Id);
+        }
+    }
+}
