@@ -14,9 +14,10 @@ namespace ValheimTraderLootbox.Tests {
     /// </summary>
     internal sealed class Host : IDisposable {
         private readonly Launch plugin = new GameObject("BepInEx_Manager").AddComponent<Launch>();
+        private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
         public Host(string json) {
-            Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
+            Directory.SetCurrentDirectory(folder);
             if (json == null) return;
             Directory.CreateDirectory("BepInEx/plugins/TraderGamble");
             File.WriteAllText("BepInEx/plugins/TraderGamble/gamble.json", json);
@@ -25,7 +26,10 @@ namespace ValheimTraderLootbox.Tests {
 
         public void Awake() => Message(plugin, "Awake");
 
-        public void Dispose() => Message(plugin, "OnDestroy");
+        public void Dispose() {
+            Message(plugin, "OnDestroy");
+            Directory.Delete(folder, true);
+        }
 
         public static void Message(object target, string message) {
             target.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic)
