@@ -29,14 +29,14 @@ objectDB.m_items.AddRange(items);
 objectDB.m_recipes.Add(new Recipe());
 Message(objectDB, "Awake");
 
-foreach (var trade in scene.m_prefabs.Find(prefab => prefab.name == "Haldor").GetComponent<Trader>().m_items)
+foreach (var trade in Launch.findPrefab(scene.m_prefabs, "Haldor").GetComponent<Trader>().m_items)
     Console.WriteLine($"Haldor sells {trade.m_prefab.name} for {trade.m_price}, stack {trade.m_stack}");
 Console.WriteLine($"ObjectDB holds the box: {ObjectDB.instance.GetItemPrefab("haldorsGamble") != null}");
 foreach (var effect in ObjectDB.instance.m_StatusEffects)
     Console.WriteLine($"ObjectDB holds the effect {effect.name}: cooldown {effect.m_cooldown}, ttl {effect.m_ttl}");
 
 // A box is used: the game spawns the registered spawner, and the engine starts it.
-var spawnerPrefab = scene.m_prefabs.Find(prefab => prefab.name == "vfx_spawn_random_item");
+var spawnerPrefab = Launch.findPrefab(scene.m_prefabs, "vfx_spawn_random_item");
 var spawner = Object.Instantiate(spawnerPrefab, new Vector3(10, 0, 5), Quaternion.identity);
 Message(spawner.GetComponent<RandomItemSpawner>(), "Start");
 foreach (var obj in Object.FindObjectsOfType<GameObject>())

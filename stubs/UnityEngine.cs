@@ -17,11 +17,7 @@ namespace UnityEngine {
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
             var source = original as GameObject;
             var copy = new GameObject(source.name);
-            foreach (var component in source.components) {
-                var clone = (Component)component.MemberwiseClone();
-                clone.gameObject = copy;
-                copy.components.Add(clone);
-            }
+            foreach (var component in source.components) copy.Attach((Component)component.MemberwiseClone());
 
             copy.transform.position = position;
             world.Add(copy);
@@ -47,7 +43,10 @@ namespace UnityEngine {
         }
 
         public Component AddComponent(Type type) {
-            var component = (Component)Activator.CreateInstance(type);
+            return Attach((Component)Activator.CreateInstance(type));
+        }
+
+        internal Component Attach(Component component) {
             component.gameObject = this;
             components.Add(component);
             return component;

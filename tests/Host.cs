@@ -54,7 +54,7 @@ namespace ValheimTraderLootbox.Tests {
             return objectDB;
         }
 
-        public static GameObject Find(ZNetScene scene, string name) => scene.m_prefabs.Find(x => x.name == name);
+        public static GameObject Find(ZNetScene scene, string name) => Launch.findPrefab(scene.m_prefabs, name);
 
         public static GameObject Prefab<T>(string name) where T : Component {
             var prefab = new GameObject(name);
