@@ -29,11 +29,14 @@ namespace ValheimTraderLootbox.Tests {
         }
 
         [Fact]
-        public void ZNetSceneAwake_HaldorSellsTheBox_AndTheSpawnerGetsTheLootList() {
+        public void ZNetSceneAwake_HaldorSellsTheBoxOnce_AndTheSpawnerGetsTheLootList() {
             using var host = new Host("{\"lootBoxPrice\": 250, \"amount\": 3}");
-            var scene = Scene(Prefab<Trader>("Haldor"), Item("Wood", Material));
+            var haldor = Prefab<Trader>("Haldor");
+            // A world loaded again wakes a new ZNetScene with the same Haldor prefab.
+            Scene(haldor);
+            var scene = Scene(haldor, Item("Wood", Material));
 
-            var trade = Assert.Single(Find(scene, "Haldor").GetComponent<Trader>().m_items);
+            var trade = Assert.Single(haldor.GetComponent<Trader>().m_items);
             Assert.Equal((Find(scene, "haldorsGamble"), 250, 1), (trade.m_prefab.gameObject, trade.m_price, trade.m_stack));
             var spawner = Find(scene, "vfx_spawn_random_item").GetComponent<RandomItemSpawner>();
             Assert.Equal(3, spawner.amount);

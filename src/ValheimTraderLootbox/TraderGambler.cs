@@ -93,7 +93,7 @@ namespace ValheimTraderLootbox {
                 // Built before the two additions below, so the box and spawner never appear in
                 // their own loot list.
                 var lootList = createLootBoxItemList(prefabList);
-                spawner.AddComponent<RandomItemSpawner>();
+                if (spawner.GetComponent<RandomItemSpawner>() == null) spawner.AddComponent<RandomItemSpawner>();
                 spawner.GetComponent<RandomItemSpawner>().amount = lootBoxConfig.amount;
                 spawner.GetComponent<RandomItemSpawner>().spawnList = lootList;
 
@@ -111,6 +111,8 @@ namespace ValheimTraderLootbox {
                 item.m_price = lootBoxConfig.lootBoxPrice;
                 item.m_stack = 1;
 
+                // Haldor's prefab outlives each ZNetScene: an earlier Awake's entry is replaced.
+                trader.m_items.RemoveAll(x => x.m_prefab == item.m_prefab);
                 trader.m_items.Add(item);
             }
         }
