@@ -11,6 +11,7 @@ public class RandomItemSpawner : MonoBehaviour {
     /// proportionally likelier.
     /// </summary>
     private void Start() {
+        if (!spawnList.Exists(x => x != null)) return;
         for (var i = 0; i < amount; i++) {
             var number = pickNumber();
             var obj = getObjectToSpawn(number);
