@@ -80,7 +80,7 @@ namespace ValheimTraderLootbox {
         }
 
         [HarmonyPatch(typeof(ZNetScene), "Awake")]
-        public static class ZNetScene_Awake_Path {
+        public static class ZNetScene_Awake_Patch {
             /// <summary>
             /// As a prefix this runs before the original Awake, so the original sees the spawner
             /// and box already in m_prefabs.
@@ -122,7 +122,7 @@ namespace ValheimTraderLootbox {
         /// fills ObjectDB.
         /// </summary>
         [HarmonyPatch(typeof(ObjectDB), "CopyOtherDB")]
-        public static class Object_CopyOtherDB_Path {
+        public static class ObjectDB_CopyOtherDB_Patch {
             public static void Postfix() {
                 if (!IsObjectDBValid()) return;
 
@@ -132,7 +132,7 @@ namespace ValheimTraderLootbox {
         }
 
         [HarmonyPatch(typeof(ObjectDB), "Awake")]
-        public static class Object_Awake_Path {
+        public static class ObjectDB_Awake_Patch {
             public static void Postfix() {
                 if (!IsObjectDBValid()) return;
 
