@@ -27,7 +27,7 @@ public class RandomItemSpawner : MonoBehaviour {
     }
 
     private GameObject getObjectToSpawn(int number) {
-        var obj = (GameObject)null;
+        GameObject obj = null;
         while (number > spawnList.Count - 1 || obj == null) {
             number = pickNumber();
             obj = spawnList[number];
