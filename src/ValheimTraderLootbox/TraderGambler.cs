@@ -252,8 +252,7 @@ namespace ValheimTraderLootbox {
         }
 
         public static GameObject findPrefab(List<GameObject> prefabs, string name) {
-            var gameObject = prefabs.Find(x => x.name == name);
-            return gameObject;
+            return prefabs.Find(x => x.name == name);
         }
     }
 
